@@ -4,6 +4,8 @@ using UnityEngine;
 public class SpriteManager : MonoBehaviour
 {
     static SpriteManager _instance;
+    public enum characters { player, sacrifice }
+    public enum tiles { floor }
     public static SpriteManager Instance { get { return _instance; } }
     public List<Sprite> FloorTile = new List<Sprite>();
     public List<Sprite> WallTile = new List<Sprite>();

@@ -99,10 +99,6 @@ public class WorldManager : MonoBehaviour
         }
 
         ClearHolders();
-
-        Monster.MonsterCreated += OnMonsterCreate;
-        Monster.MonsterMoved += OnMonsterMoved;
-        Monster.MonsterDied += OnMonsterDied;
     }
 
     private void ClearHolders(bool destroyPeople = false)
@@ -153,7 +149,15 @@ public class WorldManager : MonoBehaviour
         {
             GameData.Instance.GameMap.TileItemChanged -= OnTileItemChanged;
         }
+        // The level's monsters are reported while it is generated, so listen before it starts, once.
+        Monster.MonsterCreated -= OnMonsterCreate;
+        Monster.MonsterCreated += OnMonsterCreate;
+        Monster.MonsterMoved -= OnMonsterMoved;
+        Monster.MonsterMoved += OnMonsterMoved;
+        Monster.MonsterDied -= OnMonsterDied;
+        Monster.MonsterDied += OnMonsterDied;
         GameData.Instance.Generate(OnGenerationTileItemChanged);
+        lastState = GameData.GameStates.GS_GENERATING;
 
         moveElapsed = moveDelay;
         playerSprite = Instantiate(PersonPrefab);
@@ -187,6 +191,8 @@ public class WorldManager : MonoBehaviour
             CleanUp();
         }
 
+        lastState = gameState;
+
         if (GameData.Instance.GameState == GameData.GameStates.GS_PLAYING)
         {
             moveElapsed += Time.deltaTime;
@@ -216,8 +222,6 @@ public class WorldManager : MonoBehaviour
         {
             DoInventory();
         }
-
-        lastState = gameState;
     }
 
     void OnDoorOpened(int x, int y)
@@ -392,6 +396,7 @@ public class WorldManager : MonoBehaviour
             GameData.Instance.GameMap.TileItemChanged -= OnTileItemChanged;
             GameData.Instance.GameMap.TileItemChanged += OnGenerationTileItemChanged;
             AscendPanel.SetActive(true);
+            lastState = GameData.GameStates.GS_GENERATING;
         }
 
         if (Input.GetKeyDown(KeyCode.D) && Player.Instance.DescendStairs())
@@ -400,6 +405,7 @@ public class WorldManager : MonoBehaviour
             GameData.Instance.GameMap.TileItemChanged -= OnTileItemChanged;
             GameData.Instance.GameMap.TileItemChanged += OnGenerationTileItemChanged;
             DescendPanel.SetActive(true);
+            lastState = GameData.GameStates.GS_GENERATING;
         }
     }
 

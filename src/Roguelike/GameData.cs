@@ -95,7 +95,7 @@ namespace Roguelike
 
 		public int ChanceDoorIsLocked
 		{
-			get { return Player.Instance.Level; }
+			get { return chancedDoorIsLocked; }
 			set { chancedDoorIsLocked= value; }
 		}
 
@@ -206,7 +206,7 @@ namespace Roguelike
 		/****************
 		 * LOADING CODE *
 		 ****************/
-		private static int TasksToBeCompleted = 5;
+		private static int TasksToBeCompleted = 4;
 		private static int TasksCompleted = 0;
 		public static string[] ClassNames = new string[]
         { "Warrior", "Wizard", "Thief" };

@@ -759,9 +759,9 @@ namespace Roguelike
         {
             if (GameData.Instance.GameMap.IsStairsUp(x, y))
             {
-                // Generate(true) builds the floor above only when level is above 1; at level 1 the
-                // up stairs act as the dungeon exit.
-                if (level > 1)
+                // Generate(true) builds the floor above only when worldLevel is above 1; on dungeon
+                // level 1 the up stairs act as the dungeon exit.
+                if (worldLevel > 1)
                 {
                     MessageSystem.AddMessage("Ascending...", "green");
                     

@@ -111,6 +111,6 @@ namespace Roguelike
 		public bool ItemIsGold {
 			get { return item.Type == InventoryItem.ItemType.Gold; }
 		}
-		public int TileType { get { return tileType; } }
+		public int TileType { get { return tileType; } set { tileType = value; } }
 	}
 }
