@@ -340,7 +340,7 @@ public class JobTests
             File.AppendAllText(Path.Combine(copy, "DataFiles", "Races.txt"), "Orc=Orcs...\\nare strong\n");
             Directory.SetCurrentDirectory(copy);
             GameData.LoadAssets();
-            while (GameData.LoadPercentComplete < 100 || GameData.LoadThreadRunning)
+            for (int i = 0; i < 5000 && (GameData.LoadPercentComplete < 100 || GameData.LoadThreadRunning); i++)
             {
                 System.Threading.Thread.Sleep(1);
             }
@@ -350,6 +350,7 @@ public class JobTests
             Directory.SetCurrentDirectory(home);
             Directory.Delete(copy, true);
         }
+        Assert.Equal((100, false), (GameData.LoadPercentComplete, GameData.LoadThreadRunning));
         Assert.Equal(new[] { "Dwarf", "Elf", "Gnome", "Halfling", "Human", "Orc" }, GameData.RaceNames);
         Assert.Equal("Orcs...\nare strong", GameData.RaceDescriptions[5]);
         Assert.Equal(new[] { "Warrior", "Wizard", "Thief" }, GameData.ClassNames);

@@ -290,11 +290,7 @@ namespace Roguelike
 		public void OpenDoor(int x, int y)
 		{
 			if (tiles[x, y].IsDoor)
-			{
-				tiles[x, y].TileType = Tile.TYPE_OPEN_DOOR;
-				if (DoorOpened != null)
-					DoorOpened(x, y);
-			}
+				open(x, y);
 		}
 
 		public bool IsLockedDoor(int x, int y)
@@ -311,11 +307,14 @@ namespace Roguelike
 		public void UnlockDoor(int x, int y)
 		{
 			if (tiles[x, y].IsLockedDoor)
-			{
-				tiles[x, y].TileType = Tile.TYPE_OPEN_DOOR;
-				if (DoorOpened != null)
-					DoorOpened(x, y);
-			}
+				open(x, y);
+		}
+
+		private void open(int x, int y)
+		{
+			tiles[x, y].TileType = Tile.TYPE_OPEN_DOOR;
+			if (DoorOpened != null)
+				DoorOpened(x, y);
 		}
 		#endregion
 
