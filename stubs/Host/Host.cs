@@ -209,7 +209,7 @@ public class Host
             case "quit":
                 Manager.Quit();
                 break;
-            case "bash":
+            case "bash" when words.Length == 2:
                 Input.HoldKey(KeyCode.LeftShift);
                 Arrow(words[1]);
                 break;
@@ -226,12 +226,12 @@ public class Host
             case "d":
                 Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[0].ToUpperInvariant()));
                 break;
-            case "spell":
-            case "look":
+            case "spell" when words.Length == 3:
+            case "look" when words.Length == 3:
                 Input.ClickMouse(words[0] == "spell" ? 0 : 1, Camera.WorldToScreenPoint(new Vector3(int.Parse(words[1]), int.Parse(words[2]), 0f)));
                 break;
-            case "eat":
-            case "identify":
+            case "eat" when words.Length == 2:
+            case "identify" when words.Length == 2:
                 int n = int.Parse(words[1]) - 1;
                 if (!InventoryPanel.activeInHierarchy || n < 0 || n >= Inventory.contentPanel.childCount)
                 {

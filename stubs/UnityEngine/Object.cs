@@ -87,10 +87,6 @@ namespace UnityEngine
         internal bool inScene = true;
         bool active = true;
 
-        public GameObject() : this(null)
-        {
-        }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
