@@ -45,7 +45,11 @@ class Game
     // An item that is neither gold, a key nor a caged sacrifice.
     public static (int x, int y) FindItem() => Find((x, y) => Map.HasItem(x, y) && !Map.IsGold(x, y) && Map.ItemDescription(x, y) != string.Empty);
 
-    public static Monster FindMonster() => Map.GetMonster(Find(Map.MonsterAt).x, Find(Map.MonsterAt).y);
+    public static Monster FindMonster()
+    {
+        var (x, y) = Find(Map.MonsterAt);
+        return Map.GetMonster(x, y);
+    }
 
     public static IEnumerable<Transform> Children(GameObject holder) => Enumerable.Range(0, holder.transform.childCount).Select(holder.transform.GetChild);
 
