@@ -35,12 +35,11 @@ namespace UnityEngine
             return (T)(Object)copy;
         }
 
-        // The scripts destroy only GameObjects: the object leaves its parent and the scene.
+        // The scripts destroy only GameObjects. As in Unity, the object stays until the frame ends
+        // (or, between frames, until the next one starts), then leaves its parent and the scene.
         public static void Destroy(Object obj)
         {
-            GameObject go = (GameObject)obj;
-            go.transform.SetParent(null);
-            go.Drop();
+            Engine.doomed.Add((GameObject)obj);
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -300,6 +299,7 @@ namespace UnityEngine
     {
         internal static readonly HashSet<GameObject> objects = new HashSet<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        internal static readonly List<GameObject> doomed = new List<GameObject>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static readonly Dictionary<Type, List<FieldInfo>> fields = new Dictionary<Type, List<FieldInfo>>();
 
@@ -308,6 +308,7 @@ namespace UnityEngine
         {
             objects.Clear();
             behaviours.Clear();
+            doomed.Clear();
             Input.Clear();
             Application.QuitRequested = false;
         }
@@ -318,10 +319,11 @@ namespace UnityEngine
         }
 
         // One frame: Start for any behaviour not yet started, then Update on every active, enabled
-        // one, in creation order; presses last one frame.
+        // one, in creation order; presses last one frame, and what was destroyed goes at its end.
         public static void Frame(float deltaTime)
         {
             Time.deltaTime = deltaTime;
+            DropDoomed();
             behaviours.RemoveAll(b => b.destroyed);
             MonoBehaviour[] now = behaviours.ToArray();
             foreach (MonoBehaviour b in now)
@@ -340,6 +342,17 @@ namespace UnityEngine
                 }
             }
             Input.Clear();
+            DropDoomed();
+        }
+
+        static void DropDoomed()
+        {
+            foreach (GameObject go in doomed)
+            {
+                go.transform.SetParent(null);
+                go.Drop();
+            }
+            doomed.Clear();
         }
 
         static bool Runs(MonoBehaviour b)
