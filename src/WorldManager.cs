@@ -116,6 +116,7 @@ public class WorldManager : MonoBehaviour
             go.transform.parent = null;
             Destroy(go);
         }
+        monsterObjects.Clear();
 
         while (WorldHolder.transform.childCount > 0)
         {
@@ -487,7 +488,7 @@ public class WorldManager : MonoBehaviour
                         }
                         else
                         {
-                            int damage = GameData.Instance.Random.Next(Player.Instance.Stat("Intelligence"));
+                            int damage = GameData.Instance.Random.Next(Player.Instance.Stat("Intelligence").Clamp(0, int.MaxValue));
                             MessageSystem.AddMessage("You call on the power of Balthazar and " + m.Description + " takes " + damage + " damage.", "green");
                             m.Damage(damage);
                         }
@@ -558,6 +559,7 @@ public class WorldManager : MonoBehaviour
             {
                 go.SetActive(false);
                 go.transform.SetParent(InactiveHolder);
+                itemPool.Add(go);
                 itemObjects.Remove(p);
             }
         }

@@ -104,6 +104,11 @@ public class JobTests
         var door = Game.Find(Game.Map.IsLockedDoor);
         Assert.Contains("Ouch! That door is locked.", game.Into(door.x, door.y));
         Assert.True(Game.Map.IsLockedDoor(door.x, door.y));
+        while (Game.Player.Stat("Strength") >= 0)
+        {
+            Game.Player.Devigorate();
+        }
+        Assert.Matches("You bash the door open|Ouch! The door did not budge", game.Into(door.x, door.y, "bash"));
 
         var key = Game.Find((x, y) => Game.Map.HasItem(x, y) && Game.Children(game.Host.World.ItemHolder)
             .Any(t => t.position.x == x && t.position.y == y && t.GetComponent<SpriteRenderer>().sprite.name == "k"));
@@ -122,6 +127,10 @@ public class JobTests
         var game = new Game();
         Monster monster = Game.FindMonster();
         Game.Player.AddExperience(49);
+        while (Game.Player.Stat("Dexterity") >= 0)
+        {
+            Game.Player.Slow();
+        }
         string screen = string.Empty;
         for (int i = 0; i < 100 && Game.Map.MonsterAt(monster.X, monster.Y); i++)
         {
@@ -152,6 +161,7 @@ public class JobTests
         }
         Assert.Matches("A rat (misses you|hits you for [0-9]+ damage)", screen);
 
+        string potions = PotionColours();
         Game.Player.Damage(Game.Player.CurrHP);
         game.Host.Frames();
         Assert.True(game.Host.LosePanel.activeSelf);
@@ -159,7 +169,11 @@ public class JobTests
         game.Host.Run("play");
         Assert.Equal((1, 1, 3), (Game.Player.WorldLevel, Game.Player.Level, Game.Player.Sacrifices.Count));
         Assert.Equal(Game.Player.MaxHP, Game.Player.CurrHP);
+        Assert.Equal(potions, PotionColours());
     }
+
+    static string PotionColours() => string.Join(" ", Enumerable.Range(0, 200).Select(_ => InventoryItem.CreateItem(InventoryItem.ItemType.Potion))
+        .GroupBy(p => p.ID).OrderBy(g => g.Key).Select(g => g.Key + g.First().Description));
 
     [Fact]
     public void J7_PickingUpTakesTheItemUnlessTheTileIsEmptyOrThePackFull()
@@ -242,6 +256,18 @@ public class JobTests
         Game.Player.CurrMana = 1;
         Assert.Contains("You try to call on the power of Balthazar but cannot.", game.Host.Run($"spell {monster.X} {monster.Y}"));
         Assert.Equal(1, Game.Player.CurrMana);
+
+        while (Game.Player.Stat("Intelligence") >= 0)
+        {
+            Game.Player.Unwisen();
+        }
+        Game.Player.CurrMana = 100;
+        screen = string.Empty;
+        for (int i = 0; i < 40 && !screen.Contains("takes 0 damage"); i++)
+        {
+            screen = game.Host.Run($"spell {monster.X} {monster.Y}");
+        }
+        Assert.Contains("and a rat takes 0 damage.", screen);
     }
 
     [Fact]
@@ -261,6 +287,7 @@ public class JobTests
         var up = (x: Game.Player.X, y: Game.Player.Y);
         Assert.Equal(2, Game.Player.WorldLevel);
         Assert.True(Game.Map.IsStairsUp(up.x, up.y));
+        Assert.Equal(3 + 2, Game.Children(game.Host.World.MonsterHolder).Count(t => Game.Map.MonsterAt((int)t.position.x, (int)t.position.y)));
         Assert.Contains("There are no stairs up here...", game.Host.Run("left") + game.Host.Run("u"));
 
         Game.Teleport(up.x, up.y);
@@ -370,6 +397,8 @@ public class JobTests
         Assert.Equal(new string('#', 85), rows[0]);
         Assert.All(rows.Take(85), row => Assert.True(row[0] == '#' && row[84] == '#'));
         Assert.Equal(25, map.Rooms.Count);
+        Assert.True(new IntRectangle(0, 5, 20, 3).Intersects(new IntRectangle(5, 0, 3, 20)));
+        Assert.False(new IntRectangle(0, 0, 5, 5).Intersects(new IntRectangle(5, 0, 5, 5)));
         Assert.All(map.Rooms.Values, room => Assert.All(Enumerable.Range(room.Top, room.Height),
             y => Assert.Equal(new string(' ', room.Width), rows[y].Substring(room.Left, room.Width))));
     }

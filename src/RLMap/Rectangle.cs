@@ -40,7 +40,10 @@ namespace RLMap {
                    b.Contains(new IntPoint(r.Left, r.Top)) ||
                    b.Contains(new IntPoint(r.Left, r.Bottom)) ||
                    b.Contains(new IntPoint(r.Right, r.Top)) ||
-                   b.Contains(new IntPoint(r.Right, r.Bottom));
+                   b.Contains(new IntPoint(r.Right, r.Bottom)) ||
+                   // a cross, where neither holds a corner of the other
+                   (b.Left >= r.Left && b.Right <= r.Right && r.Top >= b.Top && r.Bottom <= b.Bottom) ||
+                   (r.Left >= b.Left && r.Right <= b.Right && b.Top >= r.Top && b.Bottom <= r.Bottom);
         }
     }
 }

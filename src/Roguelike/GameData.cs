@@ -135,6 +135,7 @@ namespace Roguelike
 			if (!potionsRandomized)
 			{
 				InventoryItem.randomizePotions();
+				potionsRandomized = true;
 			}
 
 			gameMap.Generate(false);

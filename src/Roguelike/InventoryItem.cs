@@ -228,6 +228,7 @@ namespace Roguelike {
 					weapon.noise = 0;
 					weapon.description = "a Bow";
 					weapon.secretDescription = weapon.description + effectName;
+					weapon.icon = SpriteManager.Instance.GetItemSprite("Bow");
 					weapon.equippedSprite = SpriteManager.Instance.GetItemSprite ("WBow");
 					break;
 				case WeaponType.Club:

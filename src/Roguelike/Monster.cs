@@ -66,7 +66,7 @@ namespace Roguelike
             {
                 // The player's own rule the other way round: the monster misses only when its
                 // draw is lower.
-                var aDodge = GameData.Instance.Random.Next(player.Stat("Dexterity"));
+                var aDodge = GameData.Instance.Random.Next(player.Stat("Dexterity").Clamp(0, int.MaxValue));
                 var bDodge = GameData.Instance.Random.Next(Dexterity);
                 if (bDodge < aDodge)
                 {

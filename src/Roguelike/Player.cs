@@ -533,7 +533,7 @@ namespace Roguelike
                     var aDodge = GameData.Instance.Random.Next(monster.Dexterity);
                     // Each side draws below its own Dexterity, and the player misses only when its
                     // draw is lower; an equal draw hits.
-                    var bDodge = GameData.Instance.Random.Next(Stat("Dexterity"));
+                    var bDodge = GameData.Instance.Random.Next(Stat("Dexterity").Clamp(0, int.MaxValue));
                     if (bDodge < aDodge)
                     {
                         MessageSystem.AddMessage("You slash at " + monster.Description + " but miss.", "green");
@@ -639,11 +639,11 @@ namespace Roguelike
 
                 if (Skill("Lockpick") > 0 && !bashing)
                 {
-                    // Difficulty grows with level: at level 1 the door draws below 25 and the
+                    // Difficulty grows with worldLevel: on level 1 the door draws below 25 and the
                     // thief draws below its Lockpick skill, and the lock opens when the thief's
                     // draw is at least as high. A failed pick returns false and leaves the door
                     // locked.
-                    var minSkill = (20 + (level * 5));
+                    var minSkill = (20 + (worldLevel * 5));
                     var difficulty = GameData.Instance.Random.Next(minSkill);
                     var skill = GameData.Instance.Random.Next(Skill("Lockpick"));
                     if (skill >= difficulty)
@@ -663,7 +663,7 @@ namespace Roguelike
                     // Stat value, and a tie opens the door. A thief who bashes skips the lockpick
                     // branch.
                     int difficulty = GameData.Instance.Random.Next(minSkill);
-                    int skill = GameData.Instance.Random.Next(Stat("Strength"));
+                    int skill = GameData.Instance.Random.Next(Stat("Strength").Clamp(0, int.MaxValue));
                     if (skill >= difficulty)
                     {
                         MessageSystem.AddMessage("You bash the door open.", "green");
