@@ -170,20 +170,20 @@ namespace Roguelike
 
 		public void InitializeTileMapping()
 		{
-			AddTileMapping(0, "Floor");
-			AddTileMapping(1, "Wall");
+			AddTileMapping(Tile.TYPE_FLOOR, "Floor");
+			AddTileMapping(Tile.TYPE_WALL, "Wall");
 			
-			AddTileMapping(2, "Door");
-			AddTileMapping(3, "Door");
+			AddTileMapping(Tile.TYPE_DOOR, "Door");
+			AddTileMapping(Tile.TYPE_LOCKED_DOOR, "Door");
 			
-			AddTileMapping(4, "Wall");
-			AddTileMapping(5, "Wall");
+			AddTileMapping(Tile.TYPE_SECRET_DOOR, "Wall");
+			AddTileMapping(Tile.TYPE_SECRET_PASSAGE, "Wall");
 
-			AddTileMapping(6, "StairsUp");
-			AddTileMapping(7, "StairsDown");
+			AddTileMapping(Tile.TYPE_STAIRS_UP, "StairsUp");
+			AddTileMapping(Tile.TYPE_STAIRS_DOWN, "StairsDown");
 
-			AddTileMapping(8, "OpenDoor");
-			AddTileMapping(9, "Altar");
+			AddTileMapping(Tile.TYPE_OPEN_DOOR, "OpenDoor");
+			AddTileMapping(Tile.TYPE_ALTAR, "Altar");
 		}
 
 		public System.Random Random
