@@ -22,11 +22,11 @@ public class MeterUpdate : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        float percent = (float)Roguelike.Player.Instance.Fullness / (float)Roguelike.Player.Instance.MaxFullness;
+        float percent = (float)Roguelike.Player.Instance.Fullness / Roguelike.Player.Instance.MaxFullness;
         HungerMeter.sizeDelta = new Vector2(HungerMeter.sizeDelta.x, hungerHeight * percent);
-        percent = (float)Roguelike.Player.Instance.CurrHP / (float)Roguelike.Player.Instance.MaxHP;
+        percent = (float)Roguelike.Player.Instance.CurrHP / Roguelike.Player.Instance.MaxHP;
         HealthMeter.sizeDelta = new Vector2(HealthMeter.sizeDelta.x, healthHeight * percent);
-        percent = (float)Roguelike.Player.Instance.CurrMana / (float)Roguelike.Player.Instance.MaxMana;
+        percent = (float)Roguelike.Player.Instance.CurrMana / Roguelike.Player.Instance.MaxMana;
         ManaMeter.sizeDelta = new Vector2(ManaMeter.sizeDelta.x, manaHeight * percent);
     }
 }

@@ -32,7 +32,7 @@ public class SimpleObjectPool : MonoBehaviour
         else
         {
             // No inactive instances to reuse, so create a new one.
-            spawnedGameObject = GameObject.Instantiate(prefab) as GameObject;
+            spawnedGameObject = GameObject.Instantiate(prefab);
 
             // Add the PooledObject component to it so that we know which pool it belongs to.
             PooledObject pooledObject = spawnedGameObject.AddComponent<PooledObject>();

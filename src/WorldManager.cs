@@ -305,7 +305,7 @@ public class WorldManager : MonoBehaviour
             GameObject Monster;
             if (monsterPool.Count == 0)
             {
-                Monster = Instantiate(PersonPrefab, new Vector2(p.X, p.Y), Quaternion.identity) as GameObject;
+                Monster = Instantiate(PersonPrefab, new Vector2(p.X, p.Y), Quaternion.identity);
             }
             else
             {
@@ -358,7 +358,7 @@ public class WorldManager : MonoBehaviour
             }
             else
             {
-                go = Instantiate(ItemPrefab, new Vector2(p.X, p.Y), Quaternion.identity) as GameObject;
+                go = Instantiate(ItemPrefab, new Vector2(p.X, p.Y), Quaternion.identity);
             }
 
             go.SetActive(true);
@@ -758,9 +758,9 @@ public class WorldManager : MonoBehaviour
         {
             for (int j = 0; j < GameData.Instance.MapHeight; j++)
             {
-                GameObject Tile = Instantiate(TilePrefab, new Vector2(i, j), Quaternion.identity, WorldHolder.transform) as GameObject;
+                GameObject Tile = Instantiate(TilePrefab, new Vector2(i, j), Quaternion.identity, WorldHolder.transform);
                 SpriteRenderer sr = Tile.GetComponent<SpriteRenderer>();
-                sr.sprite = SpriteManager.GetTileSprite((int)GameData.Instance.GameMap.TileType(i, j));
+                sr.sprite = SpriteManager.GetTileSprite(GameData.Instance.GameMap.TileType(i, j));
                 sr.color = InvisibleColor;
                 spriteMap.Add(new IntPoint(i, j), sr);
             }

@@ -242,7 +242,7 @@ namespace Roguelike
 
 	        thd.Start();
 
-	        LoadPercentComplete = (int)(((float)TasksCompleted / (float)TasksToBeCompleted) * (float)100);
+	        LoadPercentComplete = (int)(((float)TasksCompleted / TasksToBeCompleted) * 100);
 		    LoadThreadStarted = true;
 	    }
 
@@ -257,12 +257,12 @@ namespace Roguelike
 	            LoadThreadRunning = true;   // Mark the fact that this thread is running
 	        }
 	        TasksCompleted++;               // percentages are fun! 
-	        LoadPercentComplete = (int)(((float)TasksCompleted / (float)TasksToBeCompleted) * (float)100);
+	        LoadPercentComplete = (int)(((float)TasksCompleted / TasksToBeCompleted) * 100);
 
 	        // Read the text file containing the list of pictures
 	        loadImages();
 	        TasksCompleted++;
-	        LoadPercentComplete = (int)(((float)TasksCompleted / (float)TasksToBeCompleted) * (float)100);
+	        LoadPercentComplete = (int)(((float)TasksCompleted / TasksToBeCompleted) * 100);
 	        
 			List<string> desc = new List<string>();
 			List<string> name = new List<string>();
@@ -280,7 +280,7 @@ namespace Roguelike
 			RaceDescriptions = desc.ToArray();
 
 			TasksCompleted++;
-	        LoadPercentComplete = (int)(((float)TasksCompleted / (float)TasksToBeCompleted) * (float)100);
+	        LoadPercentComplete = (int)(((float)TasksCompleted / TasksToBeCompleted) * 100);
 			
 			desc.Clear();
 			name.Clear();
@@ -298,7 +298,7 @@ namespace Roguelike
 			ClassDescriptions = desc.ToArray();
 
 			TasksCompleted++;
-	        LoadPercentComplete = (int)(((float)TasksCompleted / (float)TasksToBeCompleted) * (float)100);
+	        LoadPercentComplete = (int)(((float)TasksCompleted / TasksToBeCompleted) * 100);
 
 	        // End thread here
 	        lock(LoadThreadLocker)
