@@ -302,21 +302,21 @@ public class WorldManager : MonoBehaviour
         foreach (Monster m in createdMonsters)
         {
             IntPoint p = new IntPoint(m.X, m.Y);
-            GameObject Monster;
+            GameObject monsterObject;
             if (monsterPool.Count == 0)
             {
-                Monster = Instantiate(PersonPrefab, new Vector2(p.X, p.Y), Quaternion.identity);
+                monsterObject = Instantiate(PersonPrefab, new Vector2(p.X, p.Y), Quaternion.identity);
             }
             else
             {
-                Monster = monsterPool[0];
+                monsterObject = monsterPool[0];
                 monsterPool.RemoveAt(0);
-                Monster.transform.position = new Vector2(p.X, p.Y);
+                monsterObject.transform.position = new Vector2(p.X, p.Y);
             }
-            monsterObjects[p] = Monster;
-            Monster.SetActive(true);
-            Monster.transform.SetParent(MonsterHolder.transform);
-            SpriteRenderer sr = Monster.GetComponent<SpriteRenderer>();
+            monsterObjects[p] = monsterObject;
+            monsterObject.SetActive(true);
+            monsterObject.transform.SetParent(MonsterHolder.transform);
+            SpriteRenderer sr = monsterObject.GetComponent<SpriteRenderer>();
             sr.sprite = m.Icon;
             sr.color = InvisibleColor;
 
@@ -758,8 +758,8 @@ public class WorldManager : MonoBehaviour
         {
             for (int j = 0; j < GameData.Instance.MapHeight; j++)
             {
-                GameObject Tile = Instantiate(TilePrefab, new Vector2(i, j), Quaternion.identity, WorldHolder.transform);
-                SpriteRenderer sr = Tile.GetComponent<SpriteRenderer>();
+                GameObject tileObject = Instantiate(TilePrefab, new Vector2(i, j), Quaternion.identity, WorldHolder.transform);
+                SpriteRenderer sr = tileObject.GetComponent<SpriteRenderer>();
                 sr.sprite = SpriteManager.GetTileSprite(GameData.Instance.GameMap.TileType(i, j));
                 sr.color = InvisibleColor;
                 spriteMap.Add(new IntPoint(i, j), sr);

@@ -26,7 +26,7 @@ namespace Roguelike
 
 		private int infoViewWidth = 250;
 		private int messageViewHeight = 170;
-		private int chancedDoorIsLocked = 20;
+		private int chanceDoorIsLocked = 20;
 		private int keyDelay = 200;
 
 		private int mapWidth = 170;
@@ -95,8 +95,8 @@ namespace Roguelike
 
 		public int ChanceDoorIsLocked
 		{
-			get { return chancedDoorIsLocked; }
-			set { chancedDoorIsLocked= value; }
+			get { return chanceDoorIsLocked; }
+			set { chanceDoorIsLocked= value; }
 		}
 
 		public int KeyDelay
@@ -266,8 +266,8 @@ namespace Roguelike
 	        
 			List<string> desc = new List<string>();
 			List<string> name = new List<string>();
-			string rtn = File.ReadAllText("DataFiles/Races.txt");
-			string[] split = rtn.Split("\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+			string text = File.ReadAllText("DataFiles/Races.txt");
+			string[] split = text.Split("\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 			foreach (string el in split)
 			{
 				string[] race = el.Split(new char[] { '=' });
@@ -284,8 +284,8 @@ namespace Roguelike
 			
 			desc.Clear();
 			name.Clear();
-			rtn = File.ReadAllText("DataFiles/Classes.txt");
-			split = rtn.Split("\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+			text = File.ReadAllText("DataFiles/Classes.txt");
+			split = text.Split("\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 			foreach (string el in split)
 			{
 				string[] classname = el.Split(new char[] { '=' });
@@ -310,9 +310,9 @@ namespace Roguelike
 
 	    private static void loadImages()
 	    {
-	        string xml = File.ReadAllText("DataFiles/Images.txt");
+	        string text = File.ReadAllText("DataFiles/Images.txt");
 
-	        string[] lines = xml.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+	        string[] lines = text.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
 	        foreach(string line in lines)
 	        {

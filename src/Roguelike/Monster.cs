@@ -66,9 +66,9 @@ namespace Roguelike
             {
                 // The player's own rule the other way round: the monster misses only when its
                 // draw is lower.
-                var aDodge = GameData.Instance.Random.Next(player.Stat("Dexterity").Clamp(0, int.MaxValue));
-                var bDodge = GameData.Instance.Random.Next(Dexterity);
-                if (bDodge < aDodge)
+                var playerDodge = GameData.Instance.Random.Next(player.Stat("Dexterity").Clamp(0, int.MaxValue));
+                var monsterDodge = GameData.Instance.Random.Next(Dexterity);
+                if (monsterDodge < playerDodge)
                 {
                     MessageSystem.AddMessage(Capitalized + " misses you.", "yellow");
                     return;

@@ -530,11 +530,11 @@ namespace Roguelike
                     Monster monster = GameData.Instance.GameMap.GetMonster(x, y);
                     
                     // Compute whether the attack hits
-                    var aDodge = GameData.Instance.Random.Next(monster.Dexterity);
+                    var monsterDodge = GameData.Instance.Random.Next(monster.Dexterity);
                     // Each side draws below its own Dexterity, and the player misses only when its
                     // draw is lower; an equal draw hits.
-                    var bDodge = GameData.Instance.Random.Next(Stat("Dexterity").Clamp(0, int.MaxValue));
-                    if (bDodge < aDodge)
+                    var playerDodge = GameData.Instance.Random.Next(Stat("Dexterity").Clamp(0, int.MaxValue));
+                    if (playerDodge < monsterDodge)
                     {
                         MessageSystem.AddMessage("You slash at " + monster.Description + " but miss.", "green");
                         return false;
