@@ -561,8 +561,7 @@ namespace Roguelike
                         // The new follower takes the tile the player is leaving and joins the back
                         // of the line. The existing line does not shift on this step, so no
                         // trampling check is made.
-                        var sac = new Sacrifice((int) PlayerPos.x, (int) PlayerPos.y, 10);
-                        sacrifices.Add(sac);
+                        sacrifices.Add(new Sacrifice(X, Y, 10));
                     }
                     else if (sacrifices.Count > 0)
                     {
@@ -574,9 +573,9 @@ namespace Roguelike
                             sacrifices[i].Location = sacrifices[i - 1].Location;
                         }
                         
-                        // PlayerPos still holds the old position here, because the move is applied
+                        // X and Y still hold the old position here, because the move is applied
                         // only after the line has shifted.
-                        sacrifices[0].Location = new RLMap.IntPoint((int) PlayerPos.x, (int) PlayerPos.y);
+                        sacrifices[0].Location = new RLMap.IntPoint(X, Y);
                 
                         // Step on a sacrifice
                         foreach (var sacrifice in sacrifices)
