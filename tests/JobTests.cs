@@ -7,11 +7,11 @@ using RLMap;
 using UnityEngine;
 using Xunit;
 
-// One test a job of the jobs list, through the scene as stubs/Host builds it.
+// One test for each thing the game does from the Host's commands, through the scene as stubs/Host builds it.
 public class JobTests
 {
     [Fact]
-    public void J1_MenuButtonsShowPanelsThatMoveAndQuitAsksTheApplication()
+    public void MenuButtonsShowPanelsThatMoveAndQuitAsksTheApplication()
     {
         var game = new Game(play: false);
         game.Host.Run("controls");
@@ -29,7 +29,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_PlayBuildsLevelOneBehindTheLoadingPanel()
+    public void PlayBuildsLevelOneBehindTheLoadingPanel()
     {
         var game = new Game(play: false);
         game.Host.Manager.ActivateGame();
@@ -51,7 +51,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_WalkingMovesOneTileThatWallsStopAndFollowersTrail()
+    public void WalkingMovesOneTileThatWallsStopAndFollowersTrail()
     {
         var game = new Game();
         int startX = Game.Player.X, startY = Game.Player.Y;
@@ -81,7 +81,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_WalkingOpensDoorsPicksUpGoldAndAnnouncesItems()
+    public void WalkingOpensDoorsPicksUpGoldAndAnnouncesItems()
     {
         var game = new Game();
         var door = Game.Find((x, y) => Game.Map.TileType(x, y) == Tile.TYPE_DOOR);
@@ -98,7 +98,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_LockedDoorBumpsUntilItsKeyIsPickedUp()
+    public void LockedDoorBumpsUntilItsKeyIsPickedUp()
     {
         var game = new Game();
         var door = Game.Find(Game.Map.IsLockedDoor);
@@ -122,7 +122,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_MeleeHitsOrMissesAndAKillGivesExperienceAndALevel()
+    public void MeleeHitsOrMissesAndAKillGivesExperienceAndALevel()
     {
         var game = new Game();
         Monster monster = Game.FindMonster();
@@ -143,7 +143,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_MonstersComeCloserAttackAndTheLoseScreenLeadsToAFreshGame()
+    public void MonstersComeCloserAttackAndTheLoseScreenLeadsToAFreshGame()
     {
         var game = new Game();
         Monster monster = Game.FindMonster();
@@ -176,7 +176,7 @@ public class JobTests
         .GroupBy(p => p.ID).OrderBy(g => g.Key).Select(g => g.Key + g.First().Description));
 
     [Fact]
-    public void J7_PickingUpTakesTheItemUnlessTheTileIsEmptyOrThePackFull()
+    public void PickingUpTakesTheItemUnlessTheTileIsEmptyOrThePackFull()
     {
         var game = new Game();
         Assert.Contains("There is nothing here to pick up.", game.Host.Run("g"));
@@ -199,7 +199,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_InventoryListsItemsWithTheirButtonsAndUsesThem()
+    public void InventoryListsItemsWithTheirButtonsAndUsesThem()
     {
         var game = new Game();
         Game.Player.AddItem(InventoryItem.CreateItem(InventoryItem.ItemType.FoodDrink));
@@ -228,7 +228,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_SacrificeGivesUpTheLastFollowerOnlyBesideAnAltar()
+    public void SacrificeGivesUpTheLastFollowerOnlyBesideAnAltar()
     {
         var game = new Game();
         Assert.Contains("You can't sacrifice right now...", game.Host.Run("s"));
@@ -243,7 +243,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_SpellCostsManaAndLookReportsTheMonstersHitPoints()
+    public void SpellCostsManaAndLookReportsTheMonstersHitPoints()
     {
         var game = new Game();
         Monster monster = Game.FindMonster();
@@ -271,7 +271,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_StairsLeadDownAndBackUpToTheSameLevelAndOutWithTheAmulet()
+    public void StairsLeadDownAndBackUpToTheSameLevelAndOutWithTheAmulet()
     {
         var game = new Game();
         Assert.Contains("There are no stairs down here...", game.Host.Run("d"));
@@ -315,7 +315,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_HungerWarnsOnceAndStarvationEndsTheGame()
+    public void HungerWarnsOnceAndStarvationEndsTheGame()
     {
         var game = new Game();
         while (Game.Player.Fullness >= 1000)
@@ -336,7 +336,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_TheLogKeepsTheLastFiveColouredMessagesAndTheMetersFollowThePlayer()
+    public void TheLogKeepsTheLastFiveColouredMessagesAndTheMetersFollowThePlayer()
     {
         var game = new Game();
         foreach (string command in new[] { "s", "d", "g", "g", "g", "g" })
@@ -353,7 +353,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_LoadAssetsReadsRacesAndClassesFromTheDataFiles()
+    public void LoadAssetsReadsRacesAndClassesFromTheDataFiles()
     {
         string home = Directory.GetCurrentDirectory();
         string copy = Directory.CreateTempSubdirectory().FullName;
@@ -386,7 +386,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_GridMapDrawsTheSameRoomsForTheSameSeedInsideAWallBorder()
+    public void GridMapDrawsTheSameRoomsForTheSameSeedInsideAWallBorder()
     {
         var map = new GridMap(85, 85, 7);
         map.Generate();

@@ -5,7 +5,7 @@ using Roguelike;
 using RLMap;
 using Xunit;
 
-// The rules the jobs rest on, through the game's own code.
+// The rules beneath hunger, locked doors, monsters' steps and the deepest level, through the game's own code.
 public class RuleTests
 {
     [Fact]
