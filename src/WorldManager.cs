@@ -713,8 +713,8 @@ public class WorldManager : MonoBehaviour
                     else
                     {
                         go = Instantiate(PersonPrefab);
-                        SpriteRenderer pc = go.GetComponent<SpriteRenderer>();
-                        pc.sprite = SpriteManager.GetCharSprite((int)SpriteManager.characters.sacrifice);
+                        SpriteRenderer sr = go.GetComponent<SpriteRenderer>();
+                        sr.sprite = SpriteManager.GetCharSprite((int)SpriteManager.characters.sacrifice);
                     }
                     go.transform.position = new Vector2(sac.Location.X, sac.Location.Y);
                     go.SetActive(true);

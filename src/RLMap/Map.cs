@@ -20,11 +20,11 @@ namespace RLMap {
         public int[,] MapData { get { return map; } }
         public int ContinuingSeed { get { return rnd.Next(); } }
         public override string ToString() {
-            string tmp = " #";
+            string glyphs = " #";
             string output = string.Empty;
             for (int y = 0; y < height; y++) {
                 for (int x = 0; x < width; x++) {
-                    output += tmp[map[x, y]];
+                    output += glyphs[map[x, y]];
                 }
                 output += "\n";
             }
